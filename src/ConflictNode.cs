@@ -117,6 +117,26 @@ namespace MMCLinkAlgorithm
 			base.Table = dataTable;
 		}
 
+		/// <summary>
+		/// The entity's name: the value of its trait whose definition has the person name data
+		/// type (PN); empty when it has none.
+		/// </summary>
+		private string GetEntityName(MinoTia.HL7.ITS.Extension.EIS.Entity entity)
+		{
+			if (entity.Traits != null && UtilQuery.Traits != null)
+			{
+				foreach (MinoTia.HL7.ITS.Extension.EIS.EntityTrait entityTrait in entity.Traits)
+				{
+					foreach (MinoTia.HL7.ITS.Extension.EIS.SupportedTrait supTrait in UtilQuery.Traits)
+					{
+						if (supTrait.trait.Identifier == entityTrait.TraitIdentifier && supTrait.trait.DataType.code == "PN")
+							return entityTrait.Value;
+					}
+				}
+			}
+			return string.Empty;
+		}
+
 		private DataRow GetCurrentDataRow()
 		{
 			return this.GetDataRow(this.GetSelectedItem());

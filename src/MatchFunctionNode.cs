@@ -4,6 +4,7 @@ using Ironring.Management.MMC;
 using Common;
 using System.Windows.Forms;
 using System.Data;
+using MenuItem = Ironring.Management.MMC.MenuItem;
 
 namespace MMCLinkAlgorithm
 {

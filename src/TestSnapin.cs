@@ -238,10 +238,10 @@ namespace MMCLinkAlgorithm
 
         public TestAbout() {
             Description = "MMC Link Algorithm Management";
-            MainIconName = "LinkAlgorithm.images.Main.ico";
-            SmallOpenImageName = "LinkAlgorithm.images.Open.ico";
-            SmallClosedImageName = "LinkAlgorithm.images.Closed.ico";
-            LargeImageName = "LinkAlgorithm.images.Main.ico";
+            MainIconName = "MMCLinkAlgorithm.images.Main.ico";
+            SmallOpenImageName = "MMCLinkAlgorithm.images.Open.ico";
+            SmallClosedImageName = "MMCLinkAlgorithm.images.Closed.ico";
+            LargeImageName = "MMCLinkAlgorithm.images.Main.ico";
         }
     }
 }

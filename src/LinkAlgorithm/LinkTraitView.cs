@@ -4,7 +4,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
   using System.Collections.Generic;
   using System.Data;
   using System.Windows.Forms;
-  using InfoWorld.HL7.ITS.Extension.EIS;
+  using MinoTia.HL7.ITS.Extension.EIS;
 
   /// <summary>Link trait edit form</summary>
   public class LinkTraitView : Form
