@@ -143,7 +143,6 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       // buttonResolve
       // 
       this.buttonResolve.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-      this.buttonResolve.DialogResult = System.Windows.Forms.DialogResult.OK;
       this.buttonResolve.Location = new System.Drawing.Point(274, 160);
       this.buttonResolve.Name = "buttonResolve";
       this.buttonResolve.Size = new System.Drawing.Size(82, 23);
@@ -216,6 +215,8 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
     /// <param name="e">empty event args</param>
     private void buttonResolve_Click(object sender, EventArgs e)
     {
+      // The result is set here and not on the button, so that FormClosing sees cancelClose
+      // (LinkTraitView does the same).
       if (!this.radioButtonLink.Checked && !this.radioButtonKeepApart.Checked)
       {
         this.cancelClose = true;
@@ -223,8 +224,8 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       }
       else if (!UtilConflict.ResolveConflict(this.GetEntity("Existing"), this.GetEntity("Conflicting"), this.radioButtonLink.Checked))
         this.cancelClose = true;
-      else
-        this.Close();
+
+      this.DialogResult = DialogResult.OK;
     }
   }
 }

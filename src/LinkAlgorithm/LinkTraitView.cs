@@ -223,7 +223,6 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       // buttonSave
       // 
       this.buttonSave.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-      this.buttonSave.DialogResult = System.Windows.Forms.DialogResult.OK;
       this.buttonSave.Location = new System.Drawing.Point(274, 236);
       this.buttonSave.Name = "buttonSave";
       this.buttonSave.Size = new System.Drawing.Size(82, 23);
@@ -353,7 +352,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
     /// <param name="e">empty forms closing event args</param>
     private void LinkTraitView_FormClosing(object sender, FormClosingEventArgs e)
     {
-      // Save has DialogResult.OK, so the form closes on its own once the click handler returns.
+      // Save sets DialogResult.OK once its click handler is done, which closes the form.
       // Cancelling here is how a failed save keeps the dialog open. The flag is reset so a later
       // Cancel or close is not blocked too.
       e.Cancel = this.cancelClose;
@@ -366,6 +365,15 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
     /// <param name="sender">The sender</param>
     /// <param name="e">empty event args</param>
     private void buttonSave_Click(object sender, EventArgs e)
+    {
+      this.Save();
+      // Set here and not on the button: Mono closes a dialog as soon as a button sets its result,
+      // before Click runs, so the checks in Save could not keep it open.
+      this.DialogResult = DialogResult.OK;
+    }
+
+    /// <summary>Checks the input and saves the link trait</summary>
+    private void Save()
     {
       // Each failed check sets cancelClose, so the OK result does not close the dialog and the
       // user can correct the input.

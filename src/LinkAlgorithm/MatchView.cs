@@ -69,7 +69,6 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       // buttonSave
       // 
       this.buttonSave.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-      this.buttonSave.DialogResult = System.Windows.Forms.DialogResult.OK;
       this.buttonSave.Location = new System.Drawing.Point(214, 50);
       this.buttonSave.Name = "buttonSave";
       this.buttonSave.Size = new System.Drawing.Size(82, 23);
@@ -124,15 +123,14 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
     /// <param name="e">empty event args</param>
     private void buttonSave_Click(object sender, EventArgs e)
     {
-      // The row is filled only after the service registered the function.
-      if (!UtilMatch.NewFunction(this.textBoxMatch.Text))
-      {
+      // The row is filled only after the service registered the function. The result is set here
+      // and not on the button, so that FormClosing sees cancelClose (LinkTraitView does the same).
+      if (UtilMatch.NewFunction(this.textBoxMatch.Text))
+        this.matchRow["Match Function"] = this.textBoxMatch.Text;
+      else
         this.cancelClose = true;
-        return;
-      }
 
-      this.matchRow["Match Function"] = this.textBoxMatch.Text;
-      this.Close();
+      this.DialogResult = DialogResult.OK;
     }
   }
 }

@@ -1,10 +1,38 @@
+using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.Threading;
 using MinoTia.EIS.Services;
 using MinoTia.HL7.ITS.Extension.EIS;
 
 namespace MinoTia.EIS.Proxy
 {
+    /// <summary>
+    /// Makes the service calls with no synchronization context: under Mono a blocking WCF call made
+    /// on a Windows Forms thread can wait for a completion that is posted to that same thread.
+    /// </summary>
+    internal static class Service
+    {
+        internal static T Call<T>(Func<T> call)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
+        internal static void Call(Action call)
+        {
+            Call(() => { call(); return true; });
+        }
+    }
+
     /// <summary>WCF client of the LinkAlgorithmAdministration service</summary>
     public class LinkAlgorithmManagementClient : ClientBase<ILinkAlgorithmManagement>, ILinkAlgorithmManagement
     {
@@ -13,27 +41,27 @@ namespace MinoTia.EIS.Proxy
         {
         }
 
-        public List<string> GetAllFunctions() { return Channel.GetAllFunctions(); }
+        public List<string> GetAllFunctions() { return Service.Call(() => Channel.GetAllFunctions()); }
 
-        public void InsertFunction(string functionName) { Channel.InsertFunction(functionName); }
+        public void InsertFunction(string functionName) { Service.Call(() => Channel.InsertFunction(functionName)); }
 
-        public void DeleteFunction(string functionName) { Channel.DeleteFunction(functionName); }
+        public void DeleteFunction(string functionName) { Service.Call(() => Channel.DeleteFunction(functionName)); }
 
-        public List<LinkTrait> GetAllLinkTraits() { return Channel.GetAllLinkTraits(); }
+        public List<LinkTrait> GetAllLinkTraits() { return Service.Call(() => Channel.GetAllLinkTraits()); }
 
-        public LinkTrait GetLinkTrait(int linkTraitIdentifier) { return Channel.GetLinkTrait(linkTraitIdentifier); }
+        public LinkTrait GetLinkTrait(int linkTraitIdentifier) { return Service.Call(() => Channel.GetLinkTrait(linkTraitIdentifier)); }
 
-        public int AddTraitToLinkAlgorithm(LinkTrait linkTrait) { return Channel.AddTraitToLinkAlgorithm(linkTrait); }
+        public int AddTraitToLinkAlgorithm(LinkTrait linkTrait) { return Service.Call(() => Channel.AddTraitToLinkAlgorithm(linkTrait)); }
 
-        public void ModifyTraitFromLinkAlgorithm(LinkTrait linkTrait) { Channel.ModifyTraitFromLinkAlgorithm(linkTrait); }
+        public void ModifyTraitFromLinkAlgorithm(LinkTrait linkTrait) { Service.Call(() => Channel.ModifyTraitFromLinkAlgorithm(linkTrait)); }
 
-        public void DeleteTraitFromLinkAlgorithm(int linkTraitIdentifier) { Channel.DeleteTraitFromLinkAlgorithm(linkTraitIdentifier); }
+        public void DeleteTraitFromLinkAlgorithm(int linkTraitIdentifier) { Service.Call(() => Channel.DeleteTraitFromLinkAlgorithm(linkTraitIdentifier)); }
 
-        public Dictionary<Entity, Entity> GetConflicts() { return Channel.GetConflicts(); }
+        public Dictionary<Entity, Entity> GetConflicts() { return Service.Call(() => Channel.GetConflicts()); }
 
         public void ResolveConflict(Entity existingEntity, Entity conflictingEntity, bool link)
         {
-            Channel.ResolveConflict(existingEntity, conflictingEntity, link);
+            Service.Call(() => Channel.ResolveConflict(existingEntity, conflictingEntity, link));
         }
     }
 
@@ -45,16 +73,16 @@ namespace MinoTia.EIS.Proxy
         {
         }
 
-        public List<SupportDomain> ListSupportedDomains() { return Channel.ListSupportedDomains(); }
+        public List<SupportDomain> ListSupportedDomains() { return Service.Call(() => Channel.ListSupportedDomains()); }
 
         public List<SupportedEntityClassifier> ListSupportedEntityTypesClassifiers(string entityTypeIdentifier)
         {
-            return Channel.ListSupportedEntityTypesClassifiers(entityTypeIdentifier);
+            return Service.Call(() => Channel.ListSupportedEntityTypesClassifiers(entityTypeIdentifier));
         }
 
         public List<SupportedTrait> ListTraitDefinitions(string traitIdentifier)
         {
-            return Channel.ListTraitDefinitions(traitIdentifier);
+            return Service.Call(() => Channel.ListTraitDefinitions(traitIdentifier));
         }
     }
 }
