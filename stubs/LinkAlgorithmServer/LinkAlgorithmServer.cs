@@ -39,10 +39,9 @@ namespace LinkAlgorithmServer
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 11000;
             string dir = Path.GetDirectoryName(typeof(LinkAlgorithmService).Assembly.Location);
-            ServiceHost host = Start(port, Path.Combine(dir, "seed.txt"));
+            Start(port, Path.Combine(dir, "seed.txt"));
             Console.WriteLine("LinkAlgorithmServer listening on http://localhost:" + port + "/");
             Thread.Sleep(Timeout.Infinite);
-            host.Close();
         }
 
         /// <summary>Opens the two services on a new instance loaded from the seed file; the caller closes the host</summary>

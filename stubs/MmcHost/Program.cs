@@ -23,13 +23,13 @@ namespace MmcHost
 
         public void InsertColumn(int nCol, string title, int nFormat, int nWidth)
         {
-            Columns.Add(new Column { Col = nCol, Title = title, Format = nFormat, Width = nWidth });
+            Columns.Add(new Column { Col = nCol, Title = title, Width = nWidth });
         }
     }
 
     internal class Column
     {
-        public int Col, Format, Width;
+        public int Col, Width;
         public string Title;
     }
 
