@@ -149,12 +149,15 @@ namespace MMCLinkAlgorithm
         #endregion
 
         /// <summary>
-        /// Closes the old proxy before replacing it and drops the cached link traits, so the next
-        /// load goes to the new endpoint.
+        /// Closes the old proxy (aborts it when a failed call left it faulted) before replacing it
+        /// and drops the cached link traits, so the next load goes to the new endpoint.
         /// </summary>
         public static void RefreshProxy()
         {
-            client.Close();
+            if (client.State == CommunicationState.Faulted)
+                client.Abort();
+            else
+                client.Close();
             client = loadLamClient();
             isLinkTraitLoaded = false;
             LinkTraits = null;

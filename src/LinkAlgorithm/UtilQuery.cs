@@ -42,7 +42,10 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
             // null until LoadTraits runs.
             traits = null;
             isQueryCacheLoaded = false;
-            client.Close();
+            if (client.State == CommunicationState.Faulted)
+                client.Abort();
+            else
+                client.Close();
             client = loadQueryProxy();
         }
 
