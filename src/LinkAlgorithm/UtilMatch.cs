@@ -45,9 +45,10 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
             // pulisce dalla collezione il dataset precedente
             if (IsMatchLoaded) {
                 // Only a previously loaded list is replaced; if the service call below fails the
-                // fresh empty list stays and isMatchLoaded keeps its old value.
+                // fresh empty list stays and the flag stays false, so the next check retries.
                 match = null;
                 match = new List<string>();
+                isMatchLoaded = false;
             }
             // The DllConfig scope wraps every service call, so the client reads this assembly's
             // config rather than the host process's.
