@@ -174,6 +174,7 @@ namespace MMCLinkAlgorithm
                 ((MatchFunctionNode)RootNode.Children[1]).RefreshReportTable();
                 ((ConflictNode)RootNode.Children[2]).RefreshReportTable();
             }
+            ccc.Dispose();
         }
 
         protected void RootNode_OnSelect(Object sender, NodeEventArgs args)
