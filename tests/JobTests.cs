@@ -2,6 +2,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Windows.Forms;
 using Ironring.Management.MMC;
 using LinkAlgorithmServer;
 using Xunit;
@@ -38,8 +39,12 @@ namespace MMCLinkAlgorithm.Tests
             Server = newServer;
             try
             {
-                Assert.Empty(Ui.Run(() => Menu(root, "Connection Configuration"), f =>
+                // A port that makes no address is not saved: the dialog stays open for a new one.
+                Assert.Equal(new[] { "Enter a valid server and port" }, Ui.Run(() => Menu(root, "Connection Configuration"), f =>
                 {
+                    Ui.Set(f, "textBoxPort", newPort + "x");
+                    Ui.Click(f, "buttonOk");
+                    Assert.Equal(DialogResult.None, f.DialogResult);
                     Ui.Set(f, "textBoxPort", newPort.ToString());
                     Ui.Click(f, "buttonOk");
                 }));

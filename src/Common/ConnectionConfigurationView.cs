@@ -132,7 +132,6 @@ namespace Common
       // buttonOk
       // 
       this.buttonOk.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-      this.buttonOk.DialogResult = System.Windows.Forms.DialogResult.OK;
       this.buttonOk.Location = new System.Drawing.Point(214, 140);
       this.buttonOk.Name = "buttonOk";
       this.buttonOk.Size = new System.Drawing.Size(82, 23);
@@ -179,16 +178,24 @@ namespace Common
       this.PerformLayout();
     }
 
-    /// <summary>on button OK click: writes the settings back; a changed STS asks for a restart</summary>
+    /// <summary>on button OK click: writes the settings back and closes with OK; a changed STS asks
+    /// for a restart. A server and port that make no address keep the dialog open, unsaved.</summary>
     /// <param name="sender">The sender</param>
     /// <param name="e">empty event args</param>
     private void buttonOk_Click(object sender, EventArgs e)
     {
+      Uri address;
+      if (!Uri.TryCreate("http://" + this.textBoxServer.Text + ":" + this.textBoxPort.Text + "/", UriKind.Absolute, out address))
+      {
+        Util.Show("Enter a valid server and port");
+        return;
+      }
       this.bo.Restart = this.textBoxStsServer.Text != this.bo.StsServer || this.textBoxStsPort.Text != this.bo.StsPort;
       this.bo.Server = this.textBoxServer.Text;
       this.bo.Port = this.textBoxPort.Text;
       this.bo.StsServer = this.textBoxStsServer.Text;
       this.bo.StsPort = this.textBoxStsPort.Text;
+      this.DialogResult = DialogResult.OK;
     }
   }
 }
