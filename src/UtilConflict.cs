@@ -17,7 +17,7 @@ namespace MMCLinkAlgorithm
         static Dictionary<Entity, Entity> conflicts = null;
         static bool isConflictListLoaded = false;
 
-        internal static void RefreshPoxy()
+        internal static void RefreshProxy()
         {
             conflicts = null;
             isConflictListLoaded = false;

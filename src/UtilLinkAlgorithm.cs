@@ -172,7 +172,7 @@ namespace MMCLinkAlgorithm
             RefreshProxy();
             LinkAlgorithm.UtilMatch.RefreshProxy();
             LinkAlgorithm.UtilQuery.RefreshProxy();
-            UtilConflict.RefreshPoxy();
+            UtilConflict.RefreshProxy();
         }
 
         #region public methods
