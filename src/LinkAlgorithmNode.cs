@@ -37,7 +37,7 @@ namespace MMCLinkAlgorithm
         {
             // Options flag passed back to MMC for the result view; the empty string selects the
             // default list view.
-            pViewOptions = 0x0002;
+            pViewOptions = (int)tagMMC_VIEW_OPTIONS.MMC_VIEW_OPTIONS_MULTISELECT;
             return String.Empty;
         }
 
@@ -285,7 +285,7 @@ namespace MMCLinkAlgorithm
         public override int GetViewType()
         {
             // View type code handed to the framework for this node.
-            return 4;
+            return (int)eMMC_LV_CONTENT_TYPE.MMC_LV_CONTENT_TYPE_REPORT;
         }
     }
 }

@@ -199,7 +199,7 @@ namespace MMCLinkAlgorithm
         #endregion
         public override int GetViewType()
         {
-            return 4;
+            return (int)eMMC_LV_CONTENT_TYPE.MMC_LV_CONTENT_TYPE_REPORT;
         }
     }
 }
