@@ -64,7 +64,7 @@ namespace MMCLinkAlgorithm
             AddTaskMenuItem(new Ironring.Management.MMC.MenuItem("Modify", "", new MenuCommandHandler(MenuHandlerModify)));
             // install event handlers
 
-            OnDblClickEvent += new NodeNotificationHandler(MyReportNode_OnDblClickEvent);
+            OnDblClickEvent += new NodeNotificationHandler(LinkAlgorithmNode_OnDblClickEvent);
 
             // set report's table
 
@@ -216,9 +216,9 @@ namespace MMCLinkAlgorithm
         }
         #endregion
         #region Node Action
-        // Method corresponding to subscribed OnDblClckEvent;
+        // Method corresponding to subscribed OnDblClickEvent;
         // in this case the modify dialog box is invoked.
-        private void MyReportNode_OnDblClickEvent(Object sender, NodeEventArgs args)
+        private void LinkAlgorithmNode_OnDblClickEvent(Object sender, NodeEventArgs args)
         {
             MenuHandlerModify(sender, null);
         }

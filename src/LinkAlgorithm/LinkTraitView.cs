@@ -25,7 +25,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
     private System.Windows.Forms.Button buttonSave;
     private System.Windows.Forms.Button buttonCancel;
     private System.Windows.Forms.ComboBox comboBoxType;
-    private System.Windows.Forms.Label label1;
+    private System.Windows.Forms.Label labelLinkType;
     private System.Windows.Forms.ComboBox comboBoxOperator;
     private System.Windows.Forms.Label labelOperator;
 
@@ -115,7 +115,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       this.buttonSave = new System.Windows.Forms.Button();
       this.buttonCancel = new System.Windows.Forms.Button();
       this.comboBoxType = new System.Windows.Forms.ComboBox();
-      this.label1 = new System.Windows.Forms.Label();
+      this.labelLinkType = new System.Windows.Forms.Label();
       this.comboBoxOperator = new System.Windows.Forms.ComboBox();
       this.labelOperator = new System.Windows.Forms.Label();
       this.SuspendLayout();
@@ -253,15 +253,15 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       this.comboBoxType.Size = new System.Drawing.Size(310, 21);
       this.comboBoxType.TabIndex = 0;
       // 
-      // label1
+      // labelLinkType
       // 
-      this.label1.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
-      this.label1.AutoSize = true;
-      this.label1.Location = new System.Drawing.Point(16, 18);
-      this.label1.Name = "label1";
-      this.label1.Size = new System.Drawing.Size(54, 13);
-      this.label1.TabIndex = 12;
-      this.label1.Text = "Link Type";
+      this.labelLinkType.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+      this.labelLinkType.AutoSize = true;
+      this.labelLinkType.Location = new System.Drawing.Point(16, 18);
+      this.labelLinkType.Name = "labelLinkType";
+      this.labelLinkType.Size = new System.Drawing.Size(54, 13);
+      this.labelLinkType.TabIndex = 12;
+      this.labelLinkType.Text = "Link Type";
       // 
       // comboBoxOperator
       // 
@@ -293,7 +293,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
       this.Controls.Add(this.comboBoxOperator);
       this.Controls.Add(this.labelOperator);
       this.Controls.Add(this.comboBoxType);
-      this.Controls.Add(this.label1);
+      this.Controls.Add(this.labelLinkType);
       this.Controls.Add(this.buttonCancel);
       this.Controls.Add(this.buttonSave);
       this.Controls.Add(this.comboBoxMatch);
