@@ -130,8 +130,7 @@ namespace MMCLinkAlgorithm
             // "RuntimeLinkAlgorithmManagement" endpoint is resolved from this DLL's config file.
             using (DllConfig cfg = new DllConfig(DllPath, ConfigFile))
             {
-                String epName = "RuntimeLinkAlgorithmManagement";
-                return new LinkAlgorithmManagementClient(epName,
+                return new LinkAlgorithmManagementClient("RuntimeLinkAlgorithmManagement",
                     new EndpointAddress(new Uri("http://" + serviceEndpointServer + ":" + serviceEndpointPort + "/LinkAlgorithmAdministration/win"), EndpointIdentity.CreateDnsIdentity(dnsIdentity), new AddressHeaderCollection()));
             }
         }

@@ -46,7 +46,6 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
             if (IsMatchLoaded) {
                 // Only a previously loaded list is replaced; if the service call below fails the
                 // fresh empty list stays and the flag stays false, so the next check retries.
-                match = null;
                 match = new List<string>();
                 isMatchLoaded = false;
             }

@@ -21,8 +21,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
         {
             using (DllConfig cfg = new DllConfig(UtilLinkAlgorithm.DllPath, UtilLinkAlgorithm.ConfigFile))
             {
-                String epName = "RuntimeQueryFunctions";
-                return new QueryFunctionsProxy(epName,
+                return new QueryFunctionsProxy("RuntimeQueryFunctions",
                     new EndpointAddress(new Uri("http://" + UtilLinkAlgorithm.ServiceEndpointServer + ":" +
                         UtilLinkAlgorithm.ServiceEndpointPort + "/QueryFunctions"), EndpointIdentity.CreateDnsIdentity(UtilLinkAlgorithm.DnsIdentity), new AddressHeaderCollection()));
 
@@ -103,7 +102,7 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
                 }
                 try
                 {
-                    List<SupportedEntityClassifier> classifiers = client.ListSupportedEntityTypesClassifiers(null); ;
+                    List<SupportedEntityClassifier> classifiers = client.ListSupportedEntityTypesClassifiers(null);
                     if (classifiers != null && classifiers.Count > 0)
                     {
                         foreach (SupportedEntityClassifier classifier in classifiers)
@@ -123,7 +122,6 @@ namespace MMCLinkAlgorithm.LinkAlgorithm
         {
             if (isQueryCacheLoaded)
             {
-                traits = null;
                 traits = new List<SupportedTrait>();
             }
             using (DllConfig config = new DllConfig(UtilLinkAlgorithm.DllPath, UtilLinkAlgorithm.ConfigFile))
