@@ -13,7 +13,7 @@ namespace MMCLinkAlgorithm.Tests
     public class JobTests : SnapinTest
     {
         [Fact]
-        public void Job1_LoadsTreeImagesAndAbout()
+        public void LoadsTreeImagesAndAbout()
         {
             Assert.Equal("EIS Link Algorithm Management (localhost:" + Port + ") ", Snapin.RootNode.DisplayName);
             Assert.Equal(new[] { "Link Algorithm", "Match", "Conflicts" }, Snapin.RootNode.Children.Select(n => n.DisplayName));
@@ -25,7 +25,7 @@ namespace MMCLinkAlgorithm.Tests
         }
 
         [Fact]
-        public void Job2_RootSelectConnectionConfigurationAndDelete()
+        public void RootSelectConnectionConfigurationAndDelete()
         {
             BaseNode root = Snapin.RootNode;
             root.Select();
@@ -63,7 +63,7 @@ namespace MMCLinkAlgorithm.Tests
         }
 
         [Fact]
-        public void Job3_LinkTraitsListNewModifyDeleteRefresh()
+        public void LinkTraitsListNewModifyDeleteRefresh()
         {
             ReportNode node = Select(0);
             Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, Column(node, "Link Trait ID"));
@@ -103,7 +103,7 @@ namespace MMCLinkAlgorithm.Tests
         }
 
         [Fact]
-        public void Job4_MatchFunctionsListNewDeleteRefresh()
+        public void MatchFunctionsListNewDeleteRefresh()
         {
             ReportNode node = Select(1);
             Assert.Equal(new[] { "Exact", "Soundex" }, Column(node, "Match Function"));
@@ -127,7 +127,7 @@ namespace MMCLinkAlgorithm.Tests
         }
 
         [Fact]
-        public void Job5_ConflictsListResolveRefresh()
+        public void ConflictsListResolveRefresh()
         {
             ReportNode node = Select(2);
             Assert.Equal(new[] { "John Smith", "Mary Jones", "Paul Brown" }, Column(node, "Existing Entity Name"));
